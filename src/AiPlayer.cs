@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class AiPlayer : Player {
+    public AiPlayer()
+        : base()
+    {
+
+    }
+}
