@@ -109,7 +109,7 @@ public class Admanager : MonoBehaviour
     /// 暂缓执行
     /// </summary>
     /// <param name="id"></param>
-    public void ShowBannerAd(int id)
+    public void ShowBannerAd(AdAlginType id)
     {
     }
 

@@ -72,6 +72,7 @@ public class Friend
             {
                 AddChatContent(No, (string)item);
             }
+            HaveNewMsg = true;
         }
     }
 }

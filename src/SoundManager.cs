@@ -1,6 +1,5 @@
 using DG.Tweening;
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// Background music loops on one shared object and one-shot effects play on throwaway objects. Both

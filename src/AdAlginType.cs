@@ -1,0 +1,7 @@
+/// <summary>
+/// 横幅广告的位置
+/// </summary>
+public enum AdAlginType
+{
+    Buttom
+}

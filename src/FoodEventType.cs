@@ -1,0 +1,9 @@
+/// <summary>
+/// 食物事件
+/// </summary>
+public enum FoodEventType
+{
+    Create,
+    Eate,
+    Vanish
+}

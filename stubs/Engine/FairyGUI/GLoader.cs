@@ -1,0 +1,61 @@
+// Stand-in for FairyGUI's GLoader and NTexture: shows a package item for `ui://` URLs, else loads through LoadExternal.
+using UnityEngine;
+
+namespace FairyGUI
+{
+    public class NTexture
+    {
+        public Texture2D nativeTexture;
+
+        public NTexture(Texture2D texture)
+        {
+            nativeTexture = texture;
+        }
+    }
+
+    public class GLoader : GObject
+    {
+        private NTexture _texture;
+
+        // The package item shown, when the URL is a `ui://` one.
+        internal PackageItem contentItem;
+
+        public string url
+        {
+            get { return _icon; }
+            set
+            {
+                if (_icon == value)
+                    return;
+                _icon = value;
+                contentItem = null;
+                _texture = null;
+                if (string.IsNullOrEmpty(value))
+                    return;
+                if (value.StartsWith("ui://"))
+                    contentItem = UIPackage.GetItemByURL(value);
+                else
+                    LoadExternal();
+            }
+        }
+
+        public override string icon
+        {
+            get { return url; }
+            set { url = value; }
+        }
+
+        // Plain loaders look the URL up among the Resources textures.
+        protected virtual void LoadExternal()
+        {
+            Texture2D tex = Resources.Load<Texture2D>(url);
+            if (tex != null)
+                onExternalLoadSuccess(new NTexture(tex));
+        }
+
+        protected void onExternalLoadSuccess(NTexture texture)
+        {
+            _texture = texture;
+        }
+    }
+}
