@@ -46,7 +46,7 @@ public sealed class Game : IDisposable
     }
 
     /// <summary>The game's own static state, which a real start has fresh.</summary>
-    static void ResetGameStatics()
+    public static void ResetGameStatics()
     {
         KBEngine.KBEngineApp.Reset();
         Cache.Instance = null;

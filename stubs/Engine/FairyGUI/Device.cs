@@ -212,6 +212,8 @@ namespace FairyGUI
                 PackageItem item = obj is GLoader loader ? loader.contentItem : UIPackage.GetItemByURL(obj.ownIcon);
                 if (item != null)
                     sb.Append(" (").Append(item.name).Append(')');
+                else if (obj is GLoader l && l.texture != null)
+                    sb.Append(" (").Append(l.texture.nativeTexture.width).Append('x').Append(l.texture.nativeTexture.height).Append(')');
             }
             if (obj is GProgressBar bar)
                 sb.Append(" value=").Append(bar.value.ToString(CultureInfo.InvariantCulture)).Append('/').Append(bar.max.ToString(CultureInfo.InvariantCulture));

@@ -39,6 +39,12 @@ namespace FairyGUI
             }
         }
 
+        // The external texture shown; null while none has loaded.
+        public NTexture texture
+        {
+            get { return _texture; }
+        }
+
         public override string icon
         {
             get { return url; }
