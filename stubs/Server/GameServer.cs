@@ -436,7 +436,7 @@ namespace SnakeServer
                         a.Coins += CoinsDaily;
                     }
                     a.Flags &= ~32UL;
-                    Set(s, s.PlayerId, new Dictionary<string, object> { ["coins"] = a.Coins, ["switch"] = a.Flags });
+                    Set(s, s.PlayerId, new Dictionary<string, object> { ["coins"] = a.Coins }); // the client clears its own flag
                     break;
                 case 5:
                     Msg(s, 6, _opt.Notice ?? "");
