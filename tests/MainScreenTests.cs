@@ -101,7 +101,7 @@ public class MainScreenTests
             game.Do("click headIcon", "click btnExit", "click window_key_2/button_confirm");
             Assert.True(Game.Until(() => Player.Mine != null && Player.Mine.No != no && MainUIController.Instance != null && game.Find("GameStartPanel") != null));
             Assert.StartsWith("hh", PlayerPrefs.GetString("account"));
-            Assert.False(PlayerPrefs.HasKey("fightmode") && PlayerPrefs.HasKey("accountkey"));
+            Assert.False(PlayerPrefs.HasKey("accountkey"));
         }
     }
 
@@ -178,7 +178,7 @@ public class MainScreenTests
         using (var game = new Game())
         {
             var kicked = I18NResource.GetText("The Account Are Kicked By Server");
-            game.Do("focus 0", "focus 1", "wait 3.5");
+            game.Do("focus 0", "focus 1", "wait 3.2");
             Assert.True(game.Printed("talkingdata: OnEnd"));
             Assert.Equal(2, Engine.Output.Count(l => l.StartsWith("talkingdata: OnStart")));
             Assert.Equal(1, Count(game, "req " + PlayerPrefs.GetString("account") + " base ReqHeart 1"));
@@ -187,8 +187,8 @@ public class MainScreenTests
             {
                 other.Send("login", new System.Collections.Generic.Dictionary<string, object> { ["name"] = PlayerPrefs.GetString("account"), ["password"] = PlayerPrefs.GetString("password"), ["datas"] = "needcheck" });
                 Assert.NotNull(other.WaitFor(m => (string)m["type"] == "create"));
-                game.Do("focus 0", "focus 1", "wait 3.5");
-                Assert.Contains(kicked, game.Screen);
+                game.Do("focus 0", "focus 1");
+                Assert.True(Game.Until(() => game.Screen.Contains(kicked), 5));
                 game.Do("click window_key_1/button_confirm");
                 Assert.True(Game.Until(() => game.Find("GameStartPanel") != null && Count(game, "takeover ") == 2));
             }
