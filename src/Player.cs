@@ -635,7 +635,6 @@ public class Player : KBEngine.Entity
                 });
                 deathUI.GetChild("ReturnBtn").onClick.Add(() =>
                 {
-                    KBEngine.Event.fireIn(Event_ReqRelive);
                     KBEngine.Event.fireOut(Event_FightEnd, this, true);
                 });
                 GRoot.inst.AddChild(deathUI);

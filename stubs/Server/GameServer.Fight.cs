@@ -228,16 +228,24 @@ namespace SnakeServer
                 k.Trail.Add(k.Head + back * i);
         }
 
+        /// <summary>A snake's props; its owner's own Player gets the fight props alone (a coins or switch set would redo the main screen).</summary>
         Dictionary<string, object> Props(Snake k, byte state, bool own)
         {
-            var a = own ? k.Owner.Acc : null;
-            return new Dictionary<string, object>
+            var p = new Dictionary<string, object>
             {
-                ["name"] = k.Name, ["coins"] = a != null ? a.Coins : 0u, ["switch"] = a != null ? a.Flags : 0UL,
-                ["dieCount"] = k.Deaths, ["coinsCur"] = k.Reward, ["headIcon"] = k.Icon, ["teamID"] = k.Team, ["no"] = k.No,
-                ["isAi"] = (byte)(k.Owner == null ? 1 : 0), ["bodyNum"] = k.BodyNum, ["killNum"] = k.Kills, ["weight"] = k.Weight,
-                ["scale"] = k.Scale, ["speedBase"] = Speed, ["state"] = state, ["pid"] = k.Pid, ["controByPid"] = k.CtrlPid
+                ["dieCount"] = k.Deaths, ["coinsCur"] = k.Reward, ["teamID"] = k.Team, ["bodyNum"] = k.BodyNum, ["killNum"] = k.Kills,
+                ["weight"] = k.Weight, ["scale"] = k.Scale, ["speedBase"] = Speed, ["state"] = state, ["pid"] = k.Pid, ["controByPid"] = k.CtrlPid
             };
+            if (!own)
+            {
+                p["name"] = k.Name;
+                p["headIcon"] = k.Icon;
+                p["no"] = k.No;
+                p["isAi"] = (byte)(k.Owner == null ? 1 : 0);
+                p["coins"] = 0u;
+                p["switch"] = 0UL;
+            }
+            return p;
         }
 
         /// <summary>A player's own Player gets its fight props and enters the space; the others and the foods are shown to it.</summary>
@@ -438,10 +446,9 @@ namespace SnakeServer
             var foods = new List<Food>();
             for (int i = 0; i < k.BodyNum; i++)
                 foods.Add(AddFood(sp, 2, k.Node(i) + new Vector2(Rand(-0.1f, 0.1f), Rand(-0.1f, 0.1f)), Now + 15));
-            k.Weight = 0;
             Bcast(sp, o =>
             {
-                Set(o, k.Id, new Dictionary<string, object> { ["state"] = (byte)2, ["dieCount"] = k.Deaths, ["weight"] = 0u });
+                Set(o, k.Id, new Dictionary<string, object> { ["state"] = (byte)2, ["dieCount"] = k.Deaths });
                 if (other != null)
                     Set(o, other.Id, new Dictionary<string, object> { ["killNum"] = other.Kills });
                 Me(o, "OnCreateFoods", FoodList(foods));
