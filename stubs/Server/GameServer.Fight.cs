@@ -27,6 +27,7 @@ namespace SnakeServer
         readonly List<Waiter> _waiting = new List<Waiter>();
         readonly List<Space> _spaces = new List<Space>();
         readonly List<KeyValuePair<Session, int>> _destroyLater = new List<KeyValuePair<Session, int>>();
+        readonly List<Session> _coinsLater = new List<Session>();   // coins set once the fight's entities are gone
         int _nextFood = 1;
 
         static uint Fee(int level)
@@ -228,7 +229,7 @@ namespace SnakeServer
                 k.Trail.Add(k.Head + back * i);
         }
 
-        /// <summary>A snake's props; its owner's own Player gets the fight props alone (a coins or switch set would redo the main screen).</summary>
+        /// <summary>A snake's props; its owner's own Player gets the fight props alone (a coins set redoes the main screen once per Player entity).</summary>
         Dictionary<string, object> Props(Snake k, byte state, bool own)
         {
             var p = new Dictionary<string, object>
@@ -242,8 +243,6 @@ namespace SnakeServer
                 p["headIcon"] = k.Icon;
                 p["no"] = k.No;
                 p["isAi"] = (byte)(k.Owner == null ? 1 : 0);
-                p["coins"] = 0u;
-                p["switch"] = 0UL;
             }
             return p;
         }
@@ -479,6 +478,9 @@ namespace SnakeServer
             foreach (var d in _destroyLater)
                 SendId(d.Key, "destroy", d.Value);
             _destroyLater.Clear();
+            foreach (var s in _coinsLater.Where(Holds))
+                Set(s, s.PlayerId, new Dictionary<string, object> { ["coins"] = s.Acc.Coins });
+            _coinsLater.Clear();
             foreach (var w in _waiting.Where(w => now >= w.Until).ToList())
             {
                 _waiting.Remove(w);
@@ -581,9 +583,9 @@ namespace SnakeServer
         bool Won(Space sp)
         {
             if (sp.Mode == 3)
-                return sp.Snakes.Any(k => k.Weight >= WinWeight1);
+                return sp.Snakes.Any(k => k.Score >= WinWeight1);
             if (sp.Mode == 2)
-                return sp.Snakes.GroupBy(k => k.Team).Any(g => g.Sum(k => (long)k.Weight) >= WinWeight4);
+                return sp.Snakes.GroupBy(k => k.Team).Any(g => g.Sum(k => (long)k.Score) >= WinWeight4);
             return false;
         }
 
@@ -600,9 +602,9 @@ namespace SnakeServer
         void EndFight(Space sp)
         {
             uint fee = Fee(sp.Level);
-            var teams = sp.Snakes.GroupBy(k => k.Team).OrderByDescending(g => g.Sum(k => (long)k.Weight)).Select(g => g.Key).ToList();
+            var teams = sp.Snakes.GroupBy(k => k.Team).OrderByDescending(g => g.Sum(k => (long)k.Score)).Select(g => g.Key).ToList();
             var ranked = sp.Snakes.OrderBy(k => sp.Mode == 2 ? teams.IndexOf(k.Team) : 0)
-                .ThenByDescending(k => k.Weight).ThenByDescending(k => k.Kills).ToList();
+                .ThenByDescending(k => k.Score).ThenByDescending(k => k.Kills).ToList();
             // Rewards: race 3, 2, 1 fees to the first three; 1v1 the winner takes both fees; team fight 2 fees each to the first team, 1 to the second.
             for (int i = 0; i < ranked.Count; i++)
             {
@@ -626,12 +628,8 @@ namespace SnakeServer
                 foreach (var o in sp.Snakes)
                 {
                     var props = new Dictionary<string, object> { ["coinsCur"] = o.Reward };
-                    if (o == k)
-                    {
-                        props["coins"] = s.Acc.Coins;
-                        if (k.State == 1)
-                            props["state"] = (byte)0;
-                    }
+                    if (o == k && k.State == 1)
+                        props["state"] = (byte)0;
                     Set(s, o.Id, props);
                 }
                 Me(s, "OnFightEnd");
@@ -651,9 +649,10 @@ namespace SnakeServer
                         Remove(k.Owner, o.Id);
                 }
                 k.Owner.Space = null;
+                _coinsLater.Add(k.Owner);
             }
             _spaces.Remove(sp);
-            Print("fight end mode " + sp.Mode + ": " + string.Join(", ", ranked.Select(k => k.Name + " " + k.Weight + " +" + k.Reward)));
+            Print("fight end mode " + sp.Mode + ": " + string.Join(", ", ranked.Select(k => k.Name + " " + k.Score + " +" + k.Reward)));
             Save();
         }
     }

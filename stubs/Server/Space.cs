@@ -45,6 +45,7 @@ namespace SnakeServer
         public List<Vector2> Trail = new List<Vector2>(); // head first, Step apart
 
         public uint BodyNum { get { return Math.Min(100u, 5 + Weight / 5); } }
+        public uint Score { get { return State == 2 ? 0 : Weight; } }   // a dead snake counts 0, as its client shows it
         public float Scale { get { return 1f + Math.Min(Weight, 1000u) / 1000f; } }
 
         public Vector2 Node(int i)
