@@ -1,0 +1,166 @@
+// Issue 9: the four fight modes, teams and matching, AI snakes and the snake states, by use.
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class FightTests
+{
+    public static bool InFight()
+    {
+        return Game.Until(() => GameUIController.Instance != null && Player.Mine.renderObj != null, 8);
+    }
+
+    public static bool Said(Game g, string text)
+    {
+        lock (g.Server.Lines)
+            return g.Server.Lines.Exists(l => l.Contains(text));
+    }
+
+    public static SnakeController Snake(Player p)
+    {
+        return (SnakeController)p.renderObj;
+    }
+
+    public static void Hit(Player p, Component other)
+    {
+        Snake(p).Head.GetComponent<CollisionDececter>().OnTriggerEnter2D((Collider2D)other);
+    }
+
+    public static Collider2D Wall()
+    {
+        return GameObject.FindGameObjectsWithTag("Wall")[0].GetComponent<BoxCollider2D>();
+    }
+
+    public static bool Nomal()
+    {
+        return Game.Until(() => Player.Mine.SnakeState == SnakeState.Nomal, 5);
+    }
+
+    [Fact]
+    public void EndlessSteersAcceleratesDiesAndGoesHome()
+    {
+        using (var g = new Game())
+        {
+            g.Do("click btnEndLess");
+            Assert.True(InFight());
+            var s = g.Screen;
+            Assert.Contains("length_txt \"15\"", s);
+            Assert.Contains("title \"" + Player.Mine.Name + "\"", s);
+            Assert.True(Snake(Player.Mine).Head.Find("nodie").gameObject.activeSelf);
+            g.Do("drag joystick_touch 0 -100", "wait 0.3", "down n6", "wait 0.3", "up n6", "wait 0.3");
+            Assert.True(Said(g, "cell ReqUpdateAngle 45") && Said(g, "cell ReqUpdateAccel 1") && Said(g, "cell ReqUpdateAccel 0"));
+            Assert.True(Nomal());
+            Assert.False(Snake(Player.Mine).Head.Find("nodie").gameObject.activeSelf);
+            Hit(Player.Mine, Wall());
+            Assert.True(Game.Until(() => g.Find("GameOverPanel") != null));
+            Assert.Contains("kills_txt \"0\"", g.Screen);
+            g.Do("click ReturnBtn", "wait 0.2");
+            Assert.True(g.Printed("ad: half interstitial shown"));
+            Assert.NotNull(g.Find("btnEndLess"));
+        }
+    }
+
+    [Fact]
+    public void RaceInviteDieReliveEndAndRanks()
+    {
+        using (var g = new Game(o => o.FightSeconds = 7))
+        using (var w = WireClient.Guest(g.Server.Port, "w1"))
+        {
+            w.Base("ReqInviteTeam", (byte)1, (byte)1, (byte)1, Player.Mine.id);
+            Assert.True(Game.Until(() => g.Find("window_invite") != null));
+            Assert.Contains("num \"100\"", g.Screen);
+            g.Do("click window_invite/button_confirm");
+            Assert.NotNull(w.WaitCall("OnMemberChange"));
+            w.Base("beginFight", (byte)1, (byte)1);
+            Assert.True(InFight());
+            Assert.Equal(10, Player.Players.Count);
+            Assert.True(Nomal());
+            uint length = Player.Mine.DisplayLength;
+            Hit(Player.Mine, Wall());
+            Assert.True(Game.Until(() => g.Find("deathUI") != null));
+            Assert.Equal(length.ToString(), g.Find("deathUI/length_txt").text);
+            g.Do("click RestartBtn");
+            Assert.True(Game.Until(() => Player.Mine.renderObj != null && Player.Mine.SnakeState == SnakeState.Invincible));
+            Assert.True(Game.Until(() => g.Find("GameOverRank") != null, 8));
+            g.Do("click GameOverRank");
+            g.Do("click rankList/" + Player.Players.IndexOf(Player.Mine) + "/btnAdd");
+            Assert.Contains("不能添加自己为好友", g.Screen);
+            Assert.Single(g.Screen.Split('\n'), l => l.Trim() == "mvp");
+            g.Do("click GameOverPanel10/ReturnBtn");
+            Assert.True(Game.Until(() => Player.Mine.Coins == 900 + Player.Mine.Reward && g.Find("money").text == Player.Mine.Coins.ToString()));
+        }
+    }
+
+    [Fact]
+    public void TeamFightFromTheTeamWindowPaidByTheLeader()
+    {
+        using (var g = new Game(o => o.FightSeconds = 4))
+        using (var w = WireClient.Guest(g.Server.Port, "w1"))
+        {
+            g.Do("click btnTeamRace", "click startlv1");
+            Assert.True(Game.Until(() => g.Screen.Contains("name \"w1\"")));
+            g.Do("click friendsList/0", "click btnPay");
+            Assert.Equal((byte)2, w.WaitCall("OnInviteIntoTeam")[2]);
+            w.Base("ReqAcceptTeam");
+            Assert.True(Game.Until(() => g.Find("player2/name").text == "w1"));
+            g.Do("click btnStart");
+            Assert.True(InFight());
+            Assert.Contains("lengthYellow value=", g.Screen);
+            Assert.Equal(12, Player.Players.Count);
+            Assert.True(Game.Until(() => g.Find("GameOverRank") != null, 8));
+            g.Do("click GameOverRank");
+            var s = g.Screen;
+            Assert.True(s.Contains("(第1名)") && s.Contains("(第3名)"));
+            Assert.True(Game.Until(() => Player.Mine.Coins == 800 + Player.Mine.Reward));
+        }
+    }
+
+    [Fact]
+    public void OneVsOneAloneMatchedAndChallenged()
+    {
+        using (var g = new Game(o => o.FightSeconds = 3))
+        using (var w = WireClient.Guest(g.Server.Port, "w1"))
+        {
+            g.Do("click btnOneVsOne", "click startlv1");
+            Assert.NotNull(g.Find("math"));
+            Assert.True(Game.Until(() => g.Screen.Contains("没有匹配到对手"), 4));
+            g.Do("click window_key_1/button_confirm");
+            Assert.Null(g.Find("math"));
+            g.Do("click btnOneVsOne", "click startlv1");
+            w.Base("beginFight", (byte)3, (byte)1);
+            Assert.True(InFight());
+            Assert.Contains("/120", g.Screen);
+            Assert.True(Game.Until(() => g.Find("GameOverRank") != null, 6));
+            g.Do("click GameOverRank");
+            Assert.True(g.Find("winner/name").text != "" && g.Find("looser/name").text != "");
+            g.Do("click GameOverPanel1v1/ReturnBtn");
+            w.Base("reqFightWithFriend", Player.Mine.No, 1);
+            Assert.True(Game.Until(() => g.Find("talk_2") != null));
+            g.Do("click talk_2/button_yes");
+            Assert.True(InFight());
+            Assert.IsType<GameUIController1vs1>(GameUIController.Instance);
+        }
+    }
+
+    [Fact]
+    public void AiSnakesSteerAwayAndReportTheirEating()
+    {
+        using (var g = new Game())
+        {
+            g.Do("click btnEndLess");
+            Assert.True(InFight());
+            var ai = Player.Players.First(p => !p.isPlayer());
+            Assert.True(Game.Until(() => ai.renderObj != null));
+            Assert.Equal(Player.Mine.Pid, ai.ControledPid);
+            var me = Snake(Player.Mine).Head;
+            Assert.True(Game.Until(() =>
+            {
+                me.position = Snake(ai).Head.position + new Vector3(1, 0, 0);
+                return Said(g, "cell ReqUpdateAngle");
+            }, 2));
+            var food = GameObject.FindGameObjectsWithTag("Food")[0];
+            Hit(ai, food.GetComponent<Collider2D>());
+            Assert.True(Game.Until(() => Said(g, "cell ReqEatFood " + food.name) && !food.activeSelf));
+        }
+    }
+}
