@@ -29,6 +29,7 @@ public sealed class WireClient : IDisposable
                     lock (_received) _received.Add(Wire.Decode(line));
             }
             catch (IOException) { }
+            catch (ObjectDisposedException) { }
         }) { IsBackground = true }.Start();
     }
 
