@@ -21,7 +21,7 @@ public class FightTests
         return (SnakeController)p.renderObj;
     }
 
-    public static void Hit(Player p, Component other)
+    internal static void Hit(Player p, Component other)
     {
         Snake(p).Head.GetComponent<CollisionDececter>().OnTriggerEnter2D((Collider2D)other);
     }
