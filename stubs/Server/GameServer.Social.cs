@@ -62,10 +62,14 @@ namespace SnakeServer
             if (t == a || t.Friends.Contains(a.No) || t.Invites.Contains(a.No))
                 return;
             t.Invites.Add(a.No);
+            t.Flags |= 4;
             Save();
             var o = Online(no);
             if (o != null)
+            {
+                Set(o, o.PlayerId, new Dictionary<string, object> { ["switch"] = t.Flags });
                 Me(o, "OnFriends", new List<object> { Entry(a, true, null) });
+            }
         }
 
         void FriendRespond(Session s, ulong no, bool accept)
