@@ -169,12 +169,11 @@ public class FightRuleTests
             int start = Nodes();
             Player.Mine.setDefinedProperty("bodyNum", 14u);
             Player.Mine.set_bodyNum(8u);
-            g.Do("wait 0.1");
-            Assert.True(Nodes() > start);
+            Assert.True(Game.Until(() => Nodes() > start, 2));
             Player.Mine.setDefinedProperty("bodyNum", 5u);
             Player.Mine.set_bodyNum(14u);
-            g.Do("wait 0.1", "down n6", "wait 0.2", "up n6", "wait 0.2");
-            Assert.True(Nodes() < start);
+            Assert.True(Game.Until(() => Nodes() < start, 2));
+            g.Do("down n6", "wait 0.2", "up n6", "wait 0.2");
             Assert.Equal(0, Count(g, "cell ReqUpdateAccel 1"));
         }
     }

@@ -28,7 +28,7 @@ public class LoginTests
             Assert.Contains("ID \"ID " + Player.Mine.No + "\"", screen);
             Assert.Contains("money \"1000\"", screen);
             Assert.Contains("txtRecord \"0\"", screen);
-            Assert.Contains("icon url=" + game.Server.DefaultHeadIcon, screen);
+            Assert.Contains("icon url=" + UIPackage.GetItemURL("Snake", "eye1"), screen);
             Assert.DoesNotContain("window_key_1", screen);
             Assert.True(game.Printed("talkingdata: OnStart YOUR_TALKINGDATA_APP_ID official"));
             Assert.True(game.Printed("talkingdata: SetAccount " + PlayerPrefs.GetString("accountkey")));

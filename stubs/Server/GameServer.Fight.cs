@@ -204,7 +204,7 @@ namespace SnakeServer
                 n.Id = _nextId++;
                 var free = AiNames.Where(a => !sp.Snakes.Any(k => k.Name == a)).ToList();
                 n.Name = free.Count > 0 ? free[_rnd.Next(free.Count)] : "Snake" + pid;
-                n.Icon = _eye1;
+                n.Icon = Eye1;
                 var h = sp.Humans().FirstOrDefault();
                 n.CtrlPid = h != null ? h.Pid : (byte)0;
             }

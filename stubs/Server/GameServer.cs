@@ -10,7 +10,6 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
-using System.Xml.Linq;
 using KBEngine;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -21,8 +20,8 @@ namespace SnakeServer
     {
         public const int Bronze = 100, Silver = 300, Gold = 500, WinWeight4 = 600, WinWeight1 = 120, CoinsDaily = 200;
         public const int TaskFights = 3, TaskReward = 300;
-        const string PackageId = "tmlreg1n";
-        const string Eye1Fallback = "e1";                 // eye1 in src/Resources/UI/Snake.xml
+        // eye1's URL in the UI package src/Resources/UI/Snake.xml: a new account's head icon.
+        const string Eye1 = "ui://tmlreg1ne1";
         static readonly object[][] Products =
         {
             new object[] { "coins600", 6, 600 }, new object[] { "coins3300", 30, 3300 }, new object[] { "coins12000", 98, 12000 }
@@ -35,7 +34,6 @@ namespace SnakeServer
         readonly Random _rnd = new Random();
         readonly List<Session> _sessions = new List<Session>();
         readonly Dictionary<ulong, Session> _online = new Dictionary<ulong, Session>(); // account no -> session holding it
-        readonly string _eye1;
         TcpListener _listener;
         Thread _tick;
         volatile bool _running;
@@ -45,13 +43,11 @@ namespace SnakeServer
         /// <summary>Lines printed so far (also written to the console).</summary>
         public readonly List<string> Lines = new List<string>();
         public int Port { get; private set; }
-        public string DefaultHeadIcon { get { return _eye1; } }
 
         public GameServer(ServerOptions options)
         {
             _opt = options;
             _db = Db.Load(options.Db);
-            _eye1 = "ui://" + PackageId + (ReadEye1Id() ?? Eye1Fallback);
         }
 
         public void Start()
@@ -85,21 +81,6 @@ namespace SnakeServer
             lock (Lines)
                 Lines.Add(line);
             Console.WriteLine(line);
-        }
-
-        string ReadEye1Id()
-        {
-            string file = _opt.PackageFile;
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); file == null && dir != null; dir = dir.Parent)
-            {
-                string f = Path.Combine(dir.FullName, "src", "Resources", "UI", "Snake.xml");
-                if (File.Exists(f))
-                    file = f;
-            }
-            if (file == null || !File.Exists(file))
-                return null;
-            var item = XDocument.Load(file).Root.Elements().FirstOrDefault(e => (string)e.Attribute("name") == "eye1");
-            return item == null ? null : (string)item.Attribute("id");
         }
 
         double Now { get { return _clock.Elapsed.TotalSeconds; } }
@@ -315,7 +296,7 @@ namespace SnakeServer
             else if (_db.Accounts.Exists(a => a.Name == name))
                 code = 1;
             else
-                NewAccount(name, password ?? "", false, name, _eye1);
+                NewAccount(name, password ?? "", false, name, Eye1);
             Send(s, "createAccountResult", new Dictionary<string, object> { ["code"] = code });
         }
 
@@ -338,7 +319,7 @@ namespace SnakeServer
                 if (acc == null && !string.IsNullOrEmpty(union))
                 {
                     string icon = (string)info["headimgurl"];
-                    acc = NewAccount(union, "", true, (string)info["nickname"] ?? union, string.IsNullOrEmpty(icon) ? _eye1 : icon);
+                    acc = NewAccount(union, "", true, (string)info["nickname"] ?? union, string.IsNullOrEmpty(icon) ? Eye1 : icon);
                 }
             }
             else if (datas == "wechat")

@@ -12,7 +12,6 @@ namespace SnakeServer
         public int LatestVersion;
         public string Download = "";
         public string Notice;                    // null: no notice
-        public string PackageFile;               // UI package file to read eye1's id from; null: found from the program's folder
 
         public static ServerOptions Parse(string[] args)
         {
@@ -29,7 +28,6 @@ namespace SnakeServer
                     case "--latest-version": o.LatestVersion = int.Parse(v); break;
                     case "--download": o.Download = v; break;
                     case "--notice": o.Notice = v; break;
-                    case "--package": o.PackageFile = v; break;
                     default: throw new ArgumentException("unknown option " + args[i]);
                 }
             }
