@@ -61,6 +61,26 @@ public class FightTests
     }
 
     [Fact]
+    public void AngerShowsTheAngryEyesAndPulsesTheColour()
+    {
+        using (var g = new Game())
+        {
+            g.Do("click btnEndLess");
+            Assert.True(InFight());
+            var head = Snake(Player.Mine).Head;
+            var body = head.Find("body").GetComponent<SpriteRenderer>();
+            Player.Mine.OnAngry(1);
+            g.Do("wait 0.3");
+            Assert.True(head.Find("angry").gameObject.activeSelf && !head.Find("eye1").gameObject.activeSelf);
+            Assert.NotEqual(Color.white, body.color);
+            Player.Mine.OnAngry(0);
+            g.Do("wait 0.1");
+            Assert.False(head.Find("angry").gameObject.activeSelf);
+            Assert.Equal(Color.white, body.color);
+        }
+    }
+
+    [Fact]
     public void RaceInviteDieReliveEndAndRanks()
     {
         using (var g = new Game(o => o.FightSeconds = 7))
