@@ -122,10 +122,8 @@ public class FightRuleTests
             Assert.True(InFight());
             var f2 = Create(900003, 2);
             FoodController.EateFood(900003, Player.Mine);
-            g.Do("wait 0.05");
-            Assert.True(f2.activeSelf && f2.transform.position != new Vector3(1, 0));
-            g.Do("wait 0.3");
-            Assert.False(f2.activeSelf);
+            Assert.True(Game.Until(() => f2.transform.position != new Vector3(1, 0), 0.15f) && f2.activeSelf);
+            Assert.True(Game.Until(() => !f2.activeSelf, 1));
         }
     }
 

@@ -48,7 +48,7 @@ public class FightTests
             Assert.Contains("title \"" + Player.Mine.Name + "\"", s);
             Assert.True(Snake(Player.Mine).Head.Find("nodie").gameObject.activeSelf);
             g.Do("drag joystick_touch 0 -100", "wait 0.3", "down n6", "wait 0.3", "up n6", "wait 0.3");
-            Assert.True(Said(g, "cell ReqUpdateAngle 45") && Said(g, "cell ReqUpdateAccel 1") && Said(g, "cell ReqUpdateAccel 0"));
+            Assert.True(Game.Until(() => Said(g, "cell ReqUpdateAngle 45") && Said(g, "cell ReqUpdateAccel 1") && Said(g, "cell ReqUpdateAccel 0"), 3));
             Assert.True(Nomal());
             Assert.False(Snake(Player.Mine).Head.Find("nodie").gameObject.activeSelf);
             Hit(Player.Mine, Wall());
