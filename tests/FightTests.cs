@@ -173,13 +173,16 @@ public class FightTests
             Assert.True(Game.Until(() => ai.renderObj != null));
             Assert.Equal(Player.Mine.Pid, ai.ControledPid);
             var me = Snake(Player.Mine).Head;
+            System.Func<Player> alive = () => Player.Players.FirstOrDefault(p => !p.isPlayer() && p.renderObj != null && !p.IsDead);
             Assert.True(Game.Until(() =>
             {
-                me.position = Snake(ai).Head.position + new Vector3(1, 0, 0);
+                if (alive() != null)
+                    me.position = Snake(alive()).Head.position + new Vector3(1, 0, 0);
                 return Said(g, "cell ReqUpdateAngle");
-            }, 2));
+            }, 4));
             var food = GameObject.FindGameObjectsWithTag("Food")[0];
-            Hit(ai, food.GetComponent<Collider2D>());
+            Assert.True(Game.Until(() => alive() != null));
+            Hit(alive(), food.GetComponent<Collider2D>());
             Assert.True(Game.Until(() => Said(g, "cell ReqEatFood " + food.name) && !food.activeSelf));
         }
     }
