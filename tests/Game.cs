@@ -113,5 +113,12 @@ public sealed class Game : IDisposable
         Engine.Reset();
         KBEngine.KBEngineApp.Reset();
         Server.Stop();
+        try
+        {
+            Directory.Delete(_root, true);
+        }
+        catch (IOException)
+        {
+        }
     }
 }
