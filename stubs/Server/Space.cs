@@ -12,7 +12,6 @@ namespace SnakeServer
         public double EndAt;                 // 0: never (EndLess)
         public List<Snake> Snakes = new List<Snake>();
         public Dictionary<int, Food> Foods = new Dictionary<int, Food>();
-        public Dictionary<Session, uint> Fees = new Dictionary<Session, uint>();
 
         public IEnumerable<Snake> Humans()
         {

@@ -53,11 +53,6 @@ namespace FairyGUI
             _callbacks.Remove(callback);
         }
 
-        public void Remove(EventCallback1 callback)
-        {
-            _callbacks.Remove(callback);
-        }
-
         public void Clear()
         {
             _callbacks.Clear();

@@ -115,7 +115,6 @@ namespace FairyGUI
         public float height
         {
             get { return _height; }
-            set { SetSize(_width, value); }
         }
 
         public Vector2 size

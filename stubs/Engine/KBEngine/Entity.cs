@@ -13,7 +13,6 @@ namespace KBEngine
         public string className;
         public object renderObj;
         public Vector3 position;
-        public Vector3 direction;
 
         private readonly Dictionary<string, object> _props = new Dictionary<string, object>();
 

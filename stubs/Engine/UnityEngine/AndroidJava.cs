@@ -4,7 +4,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public class AndroidJavaObject : IDisposable
+    public class AndroidJavaObject
     {
         protected Type _type;
         protected object _instance;
@@ -18,15 +18,6 @@ namespace UnityEngine
         public void Call(string methodName, params object[] args)
         {
             Invoke(_instance, methodName, args);
-        }
-
-        public T Call<T>(string methodName, params object[] args)
-        {
-            return Result<T>(Invoke(_instance, methodName, args));
-        }
-
-        public void Dispose()
-        {
         }
 
         protected object Invoke(object target, string methodName, object[] args)

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Application: frame rate, bundle id, language, data path, OpenURL and Quit.
+// Stand-in for UnityEngine.Application: frame rate, bundle id, language, OpenURL and Quit.
 namespace UnityEngine
 {
     public static class Application
@@ -14,11 +14,6 @@ namespace UnityEngine
         public static SystemLanguage systemLanguage
         {
             get { return Engine.Language; }
-        }
-
-        public static string persistentDataPath
-        {
-            get { return Engine.DataPath; }
         }
 
         public static void OpenURL(string url)

@@ -6,7 +6,7 @@ namespace UnityEngine
         public bool orthographic { get; set; }
 
         // Half the view height in world units.
-        public float orthographicSize { get; set; } = 5;
+        public float orthographicSize { get; } = 5;
 
         public Vector3 WorldToScreenPoint(Vector3 position)
         {

@@ -23,11 +23,6 @@ namespace UnityEngine
 
         public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f); } }
 
-        public static Color Lerp(Color from, Color to, float t)
-        {
-            return LerpUnclamped(from, to, Mathf.Clamp01(t));
-        }
-
         public static Color LerpUnclamped(Color from, Color to, float t)
         {
             return new Color(from.r + (to.r - from.r) * t, from.g + (to.g - from.g) * t, from.b + (to.b - from.b) * t, from.a + (to.a - from.a) * t);

@@ -29,9 +29,9 @@ namespace UnityEngine
             return JsonConvert.DeserializeObject<T>(json, _settings);
         }
 
-        public static string ToJson(object obj, bool prettyPrint = false)
+        public static string ToJson(object obj)
         {
-            return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, _settings);
+            return JsonConvert.SerializeObject(obj, Formatting.None, _settings);
         }
 
         // Serializes the fields Unity would: public or [SerializeField], not static or readonly;

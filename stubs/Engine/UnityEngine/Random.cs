@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Random: Range over ints (max excluded) and floats.
+// Stand-in for UnityEngine.Random: Range over ints (max excluded).
 namespace UnityEngine
 {
     public static class Random
@@ -8,11 +8,6 @@ namespace UnityEngine
         public static int Range(int min, int max)
         {
             return min >= max ? min : _random.Next(min, max);
-        }
-
-        public static float Range(float min, float max)
-        {
-            return min + (float)_random.NextDouble() * (max - min);
         }
     }
 }

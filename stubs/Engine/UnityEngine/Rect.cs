@@ -19,13 +19,11 @@ namespace UnityEngine
         public Vector2 position
         {
             get { return new Vector2(x, y); }
-            set { x = value.x; y = value.y; }
         }
 
         public Vector2 size
         {
             get { return new Vector2(width, height); }
-            set { width = value.x; height = value.y; }
         }
     }
 }
