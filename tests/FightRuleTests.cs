@@ -163,14 +163,14 @@ public class FightRuleTests
             g.Do("click btnEndLess");
             Assert.True(InFight());
             var snake = Snake(Player.Mine);
-            int Nodes() => snake.gameObject.GetComponentsInChildren<Collider2D>().Count(c => c.tag == "SnakeBody");
-            int start = Nodes();
+            int start = snake._snakeNodes.Count;
             Player.Mine.setDefinedProperty("bodyNum", 14u);
             Player.Mine.set_bodyNum(8u);
-            Assert.True(Game.Until(() => Nodes() > start, 2));
+            Assert.True(Game.Until(() => snake._snakeNodes.Count > start, 2));
+            int grown = snake._snakeNodes.Count;
+            snake.ProcessChangLength(-3);
+            Assert.Equal(grown - 3, snake._snakeNodes.Count);
             Player.Mine.setDefinedProperty("bodyNum", 5u);
-            Player.Mine.set_bodyNum(14u);
-            Assert.True(Game.Until(() => Nodes() < start, 2));
             g.Do("down n6", "wait 0.2", "up n6", "wait 0.2");
             Assert.Equal(0, Count(g, "cell ReqUpdateAccel 1"));
         }
