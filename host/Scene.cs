@@ -10,7 +10,11 @@ public static class Scene
     public static void Build()
     {
         var stage = new GameObject("Stage Camera");
-        stage.AddComponent<AudioSource>();
+        // The background music: a blank placeholder clip, looping, off until a fight turns it on.
+        var music = stage.AddComponent<AudioSource>();
+        music.enabled = false;
+        music.clip = new AudioClip { name = "bgm" };
+        music.loop = true;
         stage.AddComponent<FlashLogo>();
 
         var camera = new GameObject("Camera");

@@ -34,7 +34,7 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        public bool enabled { get; set; } = true;
+        public virtual bool enabled { get; set; } = true;
 
         public bool isActiveAndEnabled
         {
