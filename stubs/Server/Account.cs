@@ -17,6 +17,7 @@ namespace SnakeServer
         public uint Coins;
         public ulong Flags;
         public string LoginDay;              // last login day, yyyy-MM-dd
+        public string NoticeRead;            // the notice this account last read
         public string DailyDay;              // day the daily coins were taken
         public string TaskDay;               // day the task reward was taken
         public string FightDay;              // day Fights counts

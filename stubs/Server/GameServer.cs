@@ -363,10 +363,9 @@ namespace SnakeServer
             s.Version = (int?)dev["Version"] ?? 0;
             var a = s.Acc;
             if (a.LoginDay != Today)
-                a.Flags |= 32;
+                a.Flags |= 32 | 16;
             a.LoginDay = Today;
-            a.Flags |= 16;
-            if (_opt.Notice != null)
+            if (_opt.Notice != null && _opt.Notice != a.NoticeRead)
                 a.Flags |= 8;
             Save();
             s.PlayerId = _nextId++;
@@ -420,6 +419,7 @@ namespace SnakeServer
                     Set(s, s.PlayerId, new Dictionary<string, object> { ["coins"] = a.Coins }); // the client clears its own flag
                     break;
                 case 5:
+                    a.NoticeRead = _opt.Notice;
                     Msg(s, 6, _opt.Notice ?? "");
                     break;
                 case 6:
