@@ -19,6 +19,11 @@ public class FoodController
     {
         for( int i = 0; i < foods.Count; ++i )
         {
+            // A player who went home, even between the batches, keeps no foods of that fight.
+            if( !player.IsFighting )
+            {
+                yield break;
+            }
             var foodObj = ( Dictionary<string, object> )foods[i];
 
             int id = ( int )foodObj[ "id" ];

@@ -61,8 +61,8 @@ namespace SnakeServer
 
         void BeginFight(Session s, int mode, int level)
         {
-            LeaveSpace(s, true);
-            _waiting.RemoveAll(w => w.S == s);
+            if (s.Space != null || _waiting.Any(w => w.S == s))
+                return;
             if (mode == 4)
             {
                 JoinEndless(s);
@@ -131,7 +131,7 @@ namespace SnakeServer
             foreach (var p in players)
             {
                 LeaveSpace(p, true);
-                AddSnake(sp, p, (byte)(mode == 2 ? 1 : 0));
+                AddSnake(sp, p, (byte)(mode == 2 ? 1 : mode == 3 ? players.IndexOf(p) + 1 : 0));
             }
             if (mode == 1)
             {
