@@ -216,7 +216,9 @@ namespace UnityEngine
             {
                 return culture.Contains("tw") || culture.Contains("hk") || culture.Contains("hant") ? SystemLanguage.ChineseTraditional : SystemLanguage.ChineseSimplified;
             }
-            return culture.StartsWith("en") ? SystemLanguage.English : SystemLanguage.Unknown;
+            // Other languages by the English name of the culture's language: de-DE is German.
+            SystemLanguage language;
+            return Enum.TryParse(new CultureInfo(culture.Split('-')[0]).EnglishName, out language) ? language : SystemLanguage.Unknown;
         }
 
         // ---- lifecycle ----
