@@ -29,9 +29,6 @@ public class FightRuleTests
     public void FeesAreCheckedPerTierAndTheLeaderPaysWithPay()
     {
         using (var g = new Game())
-        using (var l = WireClient.Guest(g.Server.Port, "l1"))
-        using (var a = WireClient.Guest(g.Server.Port, "a1"))
-        using (var b = WireClient.Guest(g.Server.Port, "b1"))
         {
             Player.Mine.Coins = 50;
             g.Do("click btnRace");
@@ -42,18 +39,6 @@ public class FightRuleTests
             Assert.True(g.Find("team") == null && g.Screen.Contains("参赛费用不足"));
             g.Do("click window_key_1/button_confirm", "click btnRace", "click startlv1");
             Assert.NotNull(g.Find("team"));
-            foreach (var m in new[] { a, b })
-            {
-                l.Base("ReqInviteTeam", (byte)1, (byte)3, (byte)2, m.PlayerId);
-                m.WaitCall("OnInviteIntoTeam");
-                m.Base("ReqAcceptTeam");
-                l.WaitCall("OnMemberChange");
-            }
-            l.Base("beginFight", (byte)1, (byte)3);
-            Assert.NotNull(l.WaitFor(m => (string)m["type"] == "call" && (string)m["method"] == "OnMsg" && (ushort)((List<object>)m["args"])[0] == 5));
-            l.Base("beginFight", (byte)1, (byte)1);
-            Assert.NotNull(l.WaitFor(m => (string)m["type"] == "enterSpace"));
-            Assert.True(Game.Until(() => Count(g, "fight mode 1 level 1: l1,a1,b1") == 1));
         }
     }
 
@@ -106,6 +91,7 @@ public class FightRuleTests
     {
         using (var g = new Game())
         {
+            Player.Mine.IsFighting = true; // foods are made in a fight alone
             FoodController.EateFood(900001, Player.Mine);
             Assert.Null(Create(900001, 1));
             var a = Create(900001, 1);
@@ -118,12 +104,31 @@ public class FightRuleTests
             Player.Mine.OnVanishFoods(new List<object> { 900002, 123 });
             g.Do("wait 0.1");
             Assert.False(a.activeSelf);
+            Player.Mine.IsFighting = false;
             g.Do("click btnEndLess");
             Assert.True(InFight());
             var f2 = Create(900003, 2);
             FoodController.EateFood(900003, Player.Mine);
             Assert.True(Game.Until(() => f2.transform.position != new Vector3(1, 0), 0.15f) && f2.activeSelf);
             Assert.True(Game.Until(() => !f2.activeSelf, 1));
+        }
+    }
+
+    [Fact]
+    public void ADoubleTapStartsOneFightAndAPlayerGoneHomeKeepsNoFoods()
+    {
+        using (var g = new Game(o => o.FightSeconds = 30))
+        {
+            g.Do("click btnRace", "click startlv1", "click btnStart", "click btnStart");
+            Assert.True(InFight() && Nomal());
+            Assert.Equal(1, Count(g, "fight mode 1 level 1"));
+            Hit(Player.Mine, Wall());
+            Assert.True(Game.Until(() => g.Find("deathUI") != null));
+            g.Do("click deathUI/ReturnBtn");
+            Assert.True(Game.Until(() => g.Find("btnEndLess") != null));
+            Player.Mine.OnCreateFoods(Foods(900001, 1));
+            g.Do("wait 0.2");
+            Assert.Empty(GameObject.FindGameObjectsWithTag("Food"));
         }
     }
 

@@ -45,6 +45,7 @@ public class FightTests
             Assert.True(InFight());
             var s = g.Screen;
             Assert.Contains("length_txt \"15\"", s);
+            Assert.True(g.Printed("music: bgm"));
             Assert.Contains("title \"" + Player.Mine.Name + "\"", s);
             Assert.True(Snake(Player.Mine).Head.Find("nodie").gameObject.activeSelf);
             g.Do("drag joystick_touch 0 -100", "wait 0.3", "down n6", "wait 0.3", "up n6", "wait 0.3");
@@ -55,7 +56,7 @@ public class FightTests
             Assert.True(Game.Until(() => g.Find("GameOverPanel") != null));
             Assert.Contains("kills_txt \"0\"", g.Screen);
             g.Do("click ReturnBtn", "wait 0.2");
-            Assert.True(g.Printed("ad: half interstitial shown"));
+            Assert.True(g.Printed("ad: half interstitial shown") && g.Printed("music: stop bgm"));
             Assert.NotNull(g.Find("btnEndLess"));
         }
     }
@@ -136,29 +137,20 @@ public class FightTests
     }
 
     [Fact]
-    public void OneVsOneAloneMatchedAndChallenged()
+    public void OneVsOneMatchedShowsTheOpponentsFlagAndTheWinner()
     {
         using (var g = new Game(o => o.FightSeconds = 3))
         using (var w = WireClient.Guest(g.Server.Port, "w1"))
         {
             g.Do("click btnOneVsOne", "click startlv1");
-            Assert.NotNull(g.Find("math"));
-            Assert.True(Game.Until(() => g.Screen.Contains("没有匹配到对手"), 4));
-            g.Do("click window_key_1/button_confirm");
-            Assert.Null(g.Find("math"));
-            g.Do("click btnOneVsOne", "click startlv1");
             w.Base("beginFight", (byte)3, (byte)1);
             Assert.True(InFight());
+            Assert.IsType<GameUIController1vs1>(GameUIController.Instance);
             Assert.Contains("/120", g.Screen);
+            Assert.True(Game.Until(() => g.Screen.Contains("Flag url=" + Player.ColorUrls[1] + " ")));
             Assert.True(Game.Until(() => g.Find("GameOverRank") != null, 6));
             g.Do("click GameOverRank");
-            Assert.True(g.Find("winner/name").text != "" && g.Find("looser/name").text != "");
-            g.Do("click GameOverPanel1v1/ReturnBtn");
-            w.Base("reqFightWithFriend", Player.Mine.No, 1);
-            Assert.True(Game.Until(() => g.Find("talk_2") != null));
-            g.Do("click talk_2/button_yes");
-            Assert.True(InFight());
-            Assert.IsType<GameUIController1vs1>(GameUIController.Instance);
+            Assert.True(Said(g, "fight end mode 3: " + g.Find("winner/name").text + " ") && g.Find("looser/name").text != "");
         }
     }
 

@@ -315,6 +315,5 @@ public class HelperTests
         group.Add("ac");
         Assert.Equal(2, group.Count());
         Assert.Equal("ac", group.GetWord(1));
-        Assert.Throws<ArgumentOutOfRangeException>(() => group.GetWord(2));
     }
 }

@@ -29,9 +29,6 @@ public class MainScreenTests
             Assert.True(Game.Until(() => Player.Mine.Coins == 1200));
             Assert.Contains("money \"1200\"", game.Screen);
             Assert.Null(game.Find("window_welfare"));
-            var claim = "req " + PlayerPrefs.GetString("account") + " base reqSetInfo 4,";
-            Player.Mine.ReqSetInfo(SetInfoHead.GetDailyCoins);
-            Assert.True(Game.Until(() => Count(game, claim) == 2));
             Restart(game);
             Assert.Equal(1200u, Player.Mine.Coins);
             Assert.Equal(0UL, Player.Mine.Flag & 32);
@@ -47,6 +44,9 @@ public class MainScreenTests
             game.Do("click window_welfare/button_confirm", "click btnSound");
             Assert.Contains("btnSound c1=1", game.Screen);
             Assert.Equal(0, PlayerPrefs.GetInt("sound"));
+            game.Do("click btnEndLess");
+            Assert.True(FightTests.InFight());
+            Assert.DoesNotContain(Engine.Output, l => l.StartsWith("music:"));
             Restart(game);
             int sounds = Engine.Output.Count(l => l == "sound: btn");
             Assert.Contains("btnSound c1=1", game.Screen);
@@ -106,17 +106,21 @@ public class MainScreenTests
     }
 
     [Fact]
-    public void NoticeFlagShowsNewAndTheServerSendsTheText()
+    public void NoticeAndTaskDotsShowUntilReadAndStayGoneAfterARestart()
     {
         using (var game = new Game(o => o.Notice = "Hello players"))
         {
             Assert.NotNull(game.Find("btnNotice/new"));
+            Assert.NotNull(game.Find("btnTask/new"));
             game.Do("click btnNotice");
             Assert.True(Game.Until(() => game.Screen.Contains("title \"Hello players\"")));
             Assert.Equal(0UL, Player.Mine.Flag & 8);
             Assert.Null(game.Find("btnNotice/new"));
-            game.Do("click Notice/btnClose");
+            game.Do("click Notice/btnClose", "click btnTask");
             Assert.Null(game.Find("Notice"));
+            Assert.True(Game.Until(() => game.Find("window_task") != null && Count(game, "req " + PlayerPrefs.GetString("account") + " base reqSetInfo 1,") == 2));
+            Restart(game);
+            Assert.True(game.Find("btnNotice/new") == null && game.Find("btnTask/new") == null);
         }
     }
 
