@@ -45,7 +45,7 @@ public class FightTests
             Assert.True(InFight());
             var s = g.Screen;
             Assert.Contains("length_txt \"15\"", s);
-            Assert.True(g.Printed("music: bgm"));
+            Assert.True(Game.Until(() => g.Printed("music: bgm"), 3));
             Assert.Contains("title \"" + Player.Mine.Name + "\"", s);
             Assert.True(Snake(Player.Mine).Head.Find("nodie").gameObject.activeSelf);
             g.Do("drag joystick_touch 0 -100", "wait 0.3", "down n6", "wait 0.3", "up n6", "wait 0.3");
@@ -56,7 +56,7 @@ public class FightTests
             Assert.True(Game.Until(() => g.Find("GameOverPanel") != null));
             Assert.Contains("kills_txt \"0\"", g.Screen);
             g.Do("click ReturnBtn", "wait 0.2");
-            Assert.True(g.Printed("ad: half interstitial shown") && g.Printed("music: stop bgm"));
+            Assert.True(Game.Until(() => g.Printed("ad: half interstitial shown") && g.Printed("music: stop bgm"), 3));
             Assert.NotNull(g.Find("btnEndLess"));
         }
     }

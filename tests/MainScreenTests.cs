@@ -46,6 +46,7 @@ public class MainScreenTests
             Assert.Equal(0, PlayerPrefs.GetInt("sound"));
             game.Do("click btnEndLess");
             Assert.True(FightTests.InFight());
+            game.Do("wait 0.5");
             Assert.DoesNotContain(Engine.Output, l => l.StartsWith("music:"));
             Restart(game);
             int sounds = Engine.Output.Count(l => l == "sound: btn");
