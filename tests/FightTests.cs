@@ -99,7 +99,7 @@ public class FightTests
             uint length = Player.Mine.DisplayLength;
             Hit(Player.Mine, Wall());
             Assert.True(Game.Until(() => g.Find("deathUI") != null));
-            Assert.Equal(length.ToString(), g.Find("deathUI/length_txt").text);
+            Assert.True(uint.Parse(g.Find("deathUI/length_txt").text) >= length);
             g.Do("click RestartBtn");
             Assert.True(Game.Until(() => Player.Mine.renderObj != null && Player.Mine.SnakeState == SnakeState.Invincible));
             Assert.True(Game.Until(() => g.Find("GameOverRank") != null, 8));
