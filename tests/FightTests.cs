@@ -146,8 +146,10 @@ public class FightTests
             w.Base("beginFight", (byte)3, (byte)1);
             Assert.True(InFight());
             Assert.IsType<GameUIController1vs1>(GameUIController.Instance);
+            // A food makes this snake the longer one: equal lengths would leave the winner to each phone's own order.
+            Hit(Player.Mine, GameObject.FindGameObjectsWithTag("Food")[0].GetComponent<Collider2D>());
             Assert.Contains("/120", g.Screen);
-            Assert.True(Game.Until(() => g.Screen.Contains("Flag url=" + Player.ColorUrls[1] + " ")));
+            Assert.True(Game.Until(() => g.Screen.Contains("Flag url=" + Player.ColorUrls[2 - Player.Mine.TeamID] + " ")));
             Assert.True(Game.Until(() => g.Find("GameOverRank") != null, 6));
             g.Do("click GameOverRank");
             Assert.True(Said(g, "fight end mode 3: " + g.Find("winner/name").text + " ") && g.Find("looser/name").text != "");
