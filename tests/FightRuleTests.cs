@@ -120,7 +120,7 @@ public class FightRuleTests
         using (var g = new Game(o => o.FightSeconds = 30))
         {
             g.Do("click btnRace", "click startlv1", "click btnStart", "click btnStart");
-            Assert.True(InFight() && Nomal());
+            Assert.True(InFight() && PastInvincible());
             Assert.Equal(1, Count(g, "fight mode 1 level 1"));
             Hit(Player.Mine, Wall());
             Assert.True(Game.Until(() => g.Find("deathUI") != null));
@@ -143,7 +143,7 @@ public class FightRuleTests
             foreach (var p in Player.Players.Where(p => !p.isPlayer()))
                 p.setDefinedProperty("controByPid", (byte)99);
             Hit(Player.Mine, Wall());
-            Assert.True(Nomal() && Game.Until(() => ai.SnakeState == SnakeState.Nomal));
+            Assert.True(PastInvincible() && Game.Until(() => ai.SnakeState == SnakeState.Nomal));
             var body = Snake(ai).gameObject.GetComponentsInChildren<Collider2D>().First(c => c.tag == "SnakeBody");
             Hit(Player.Mine, Snake(Player.Mine).gameObject.GetComponentsInChildren<Collider2D>().First(c => c.tag == "SnakeBody"));
             Player.Mine.setDefinedProperty("teamID", (byte)1);

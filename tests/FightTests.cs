@@ -21,9 +21,11 @@ public class FightTests
         return (SnakeController)p.renderObj;
     }
 
+    /// <summary>A hit on a snake the live fight has already killed and removed does nothing, as in the game.</summary>
     internal static void Hit(Player p, Component other)
     {
-        Snake(p).Head.GetComponent<CollisionDececter>().OnTriggerEnter2D((Collider2D)other);
+        if (p.renderObj != null)
+            Snake(p).Head.GetComponent<CollisionDececter>().OnTriggerEnter2D((Collider2D)other);
     }
 
     public static Collider2D Wall()
@@ -31,9 +33,10 @@ public class FightTests
         return GameObject.FindGameObjectsWithTag("Wall")[0].GetComponent<BoxCollider2D>();
     }
 
-    public static bool Nomal()
+    /// <summary>The invincible start is over; the live fight may kill the snake at once, so Dead counts too.</summary>
+    public static bool PastInvincible()
     {
-        return Game.Until(() => Player.Mine.SnakeState == SnakeState.Nomal, 5);
+        return Game.Until(() => Player.Mine.SnakeState != SnakeState.Invincible, 5);
     }
 
     [Fact]
@@ -47,11 +50,12 @@ public class FightTests
             Assert.Contains("length_txt \"15\"", s);
             Assert.True(Game.Until(() => g.Printed("music: bgm"), 3));
             Assert.Contains("title \"" + Player.Mine.Name + "\"", s);
-            Assert.True(Snake(Player.Mine).Head.Find("nodie").gameObject.activeSelf);
+            var nodie = Snake(Player.Mine).Head.Find("nodie").gameObject;
+            Assert.True(nodie.activeSelf);
             g.Do("drag joystick_touch 0 -100", "wait 0.3", "down n6", "wait 0.3", "up n6", "wait 0.3");
             Assert.True(Game.Until(() => Said(g, "cell ReqUpdateAngle 45") && Said(g, "cell ReqUpdateAccel 1") && Said(g, "cell ReqUpdateAccel 0"), 3));
-            Assert.True(Nomal());
-            Assert.False(Snake(Player.Mine).Head.Find("nodie").gameObject.activeSelf);
+            Assert.True(PastInvincible());
+            Assert.False(nodie.activeSelf);
             Hit(Player.Mine, Wall());
             Assert.True(Game.Until(() => g.Find("GameOverPanel") != null));
             Assert.Contains("kills_txt \"0\"", g.Screen);
@@ -95,7 +99,7 @@ public class FightTests
             w.Base("beginFight", (byte)1, (byte)1);
             Assert.True(InFight());
             Assert.Equal(10, Player.Players.Count);
-            Assert.True(Nomal());
+            Assert.True(PastInvincible());
             uint length = Player.Mine.DisplayLength;
             Hit(Player.Mine, Wall());
             Assert.True(Game.Until(() => g.Find("deathUI") != null));

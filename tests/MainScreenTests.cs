@@ -139,7 +139,7 @@ public class MainScreenTests
             Assert.Null(game.Find("btnTask/new"));
             Assert.False(game.Find("window_task/button_confirm").enabled);
             game.Do("click btnclose", "click btnEndLess");
-            Assert.True(Game.Until(() => Player.Mine.renderObj != null && Player.Mine.SnakeState == SnakeState.Nomal));
+            Assert.True(FightTests.InFight() && FightTests.PastInvincible());
             KBEngine.Event.fireIn("CollideWithOther", Player.Mine, 0, 1); // as the wall's trigger does
             Assert.True(Game.Until(() => game.Find("ReturnBtn") != null));
             game.Do("click ReturnBtn", "click btnTask");
