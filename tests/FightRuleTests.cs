@@ -140,21 +140,24 @@ public class FightRuleTests
             g.Do("click btnEndLess");
             Assert.True(InFight());
             var ai = Player.Players.First(p => !p.isPlayer());
-            foreach (var p in Player.Players.Where(p => !p.isPlayer()))
-                p.setDefinedProperty("controByPid", (byte)99);
+            // All in one team, so the live fight's own collisions with this snake are ignored too.
+            foreach (var p in Player.Players)
+            {
+                p.setDefinedProperty("teamID", (byte)1);
+                if (!p.isPlayer())
+                    p.setDefinedProperty("controByPid", (byte)99);
+            }
             Hit(Player.Mine, Wall());
             Assert.True(PastInvincible() && Game.Until(() => ai.SnakeState == SnakeState.Nomal));
             var body = Snake(ai).gameObject.GetComponentsInChildren<Collider2D>().First(c => c.tag == "SnakeBody");
             Hit(Player.Mine, Snake(Player.Mine).gameObject.GetComponentsInChildren<Collider2D>().First(c => c.tag == "SnakeBody"));
-            Player.Mine.setDefinedProperty("teamID", (byte)1);
-            ai.setDefinedProperty("teamID", (byte)1);
             Hit(Player.Mine, body);
-            ai.setDefinedProperty("teamID", (byte)2);
             Hit(ai, Wall());
             var food = GameObject.FindGameObjectsWithTag("Food")[0];
             Hit(ai, food.GetComponent<Collider2D>());
             g.Do("wait 0.2");
             Assert.True(Count(g, "cell CollideWithOther") == 0 && food.activeSelf);
+            ai.setDefinedProperty("teamID", (byte)2);
             Hit(Player.Mine, body);
             Assert.True(Game.Until(() => Count(g, "dead " + Player.Mine.Name + " by " + ai.Name) == 1));
         }
