@@ -129,6 +129,8 @@ public class FightRuleTests
             Player.Mine.OnCreateFoods(Foods(900001, 1));
             g.Do("wait 0.2");
             Assert.Empty(GameObject.FindGameObjectsWithTag("Food"));
+            g.Do("click btnEndLess");
+            Assert.True(InFight());
         }
     }
 

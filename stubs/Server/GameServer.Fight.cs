@@ -61,6 +61,8 @@ namespace SnakeServer
 
         void BeginFight(Session s, int mode, int level)
         {
+            if (s.Space?.Find(s.PlayerId)?.State == 2)
+                LeaveSpace(s, true);   // a dead player's beginFight means it went home from that fight
             if (s.Space != null || _waiting.Any(w => w.S == s))
                 return;
             if (mode == 4)
@@ -89,7 +91,7 @@ namespace SnakeServer
             if (mode != 1 && mode != 2)
                 return;
             var team = s.Team;
-            var players = team == null ? new List<Session> { s } : team.Members.Where(m => m.Space == null).ToList();
+            var players = team == null ? new List<Session> { s } : team.Members.Where(m => m.Space == null || m.Space.Find(m.PlayerId)?.State == 2).ToList();
             if (team != null && level == 0)
                 level = team.Level;
             if (!Collect(level, players, team, s))
