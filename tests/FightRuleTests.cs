@@ -176,7 +176,7 @@ public class FightRuleTests
             int start = snake._snakeNodes.Count;
             Player.Mine.setDefinedProperty("bodyNum", 14u);
             Player.Mine.set_bodyNum(8u);
-            Assert.True(Game.Until(() => snake._snakeNodes.Count > start, 2));
+            Assert.True(Game.Until(() => snake._snakeNodes.Count > start));
             int grown = snake._snakeNodes.Count;
             snake.ProcessChangLength(-3);
             Assert.Equal(grown - 3, snake._snakeNodes.Count);

@@ -177,7 +177,7 @@ public class FightTests
                 if (alive() != null)
                     me.position = Snake(alive()).Head.position + new Vector3(1, 0, 0);
                 return Said(g, "cell ReqUpdateAngle");
-            }, 4));
+            }));
             var food = GameObject.FindGameObjectsWithTag("Food")[0];
             Assert.True(Game.Until(() => alive() != null));
             Hit(alive(), food.GetComponent<Collider2D>());
