@@ -1,4 +1,5 @@
 // Issue 9: the rules the fights rest on: fees, ranks and MVP, team ranking, foods, collisions, length, time.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -129,6 +130,12 @@ public class FightRuleTests
             Player.Mine.OnCreateFoods(Foods(900001, 1));
             g.Do("wait 0.2");
             Assert.Empty(GameObject.FindGameObjectsWithTag("Food"));
+            using (var w = WireClient.Guest(g.Server.Port, "w1"))
+            {
+                w.Base("reqFriends", 2);
+                var listed = w.WaitCall("OnMatchFriends");
+                Assert.Contains(listed[0] as List<object>, f => Convert.ToInt32(((Dictionary<string, object>)f)["id"]) == Player.Mine.id);
+            }
             g.Do("click btnEndLess");
             Assert.True(InFight());
         }

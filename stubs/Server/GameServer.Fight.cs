@@ -59,9 +59,15 @@ namespace SnakeServer
 
         // ---- starting ----
 
+        /// <summary>In a fight: has a Space and its snake there is not dead (a dead one went home).</summary>
+        static bool InFight(Session s)
+        {
+            return s.Space != null && s.Space.Find(s.PlayerId)?.State != 2;
+        }
+
         void BeginFight(Session s, int mode, int level)
         {
-            if (s.Space?.Find(s.PlayerId)?.State == 2)
+            if (s.Space != null && !InFight(s))
                 LeaveSpace(s, true);   // a dead player's beginFight means it went home from that fight
             if (s.Space != null || _waiting.Any(w => w.S == s))
                 return;
@@ -91,7 +97,7 @@ namespace SnakeServer
             if (mode != 1 && mode != 2)
                 return;
             var team = s.Team;
-            var players = team == null ? new List<Session> { s } : team.Members.Where(m => m.Space == null || m.Space.Find(m.PlayerId)?.State == 2).ToList();
+            var players = team == null ? new List<Session> { s } : team.Members.Where(m => !InFight(m)).ToList();
             if (team != null && level == 0)
                 level = team.Level;
             if (!Collect(level, players, team, s))

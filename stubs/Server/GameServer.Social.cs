@@ -24,7 +24,7 @@ namespace SnakeServer
             {
                 foreach (var o in _online.Values)
                 {
-                    if (o != s && o.PlayerId != 0 && o.Space == null && list.Count < 20)
+                    if (o != s && o.PlayerId != 0 && !InFight(o) && list.Count < 20)
                         list.Add(new Dictionary<string, object> { ["id"] = o.PlayerId, ["name"] = o.Acc.Nick, ["headIcon"] = o.Acc.HeadIcon });
                 }
                 Me(s, "OnMatchFriends", list);
@@ -136,7 +136,7 @@ namespace SnakeServer
             switch (what)
             {
                 case 1:
-                    if (o == null || o.Space != null)
+                    if (o == null || InFight(o))
                     {
                         Msg(s, 5, "Your friend can not fight now");
                         return;
@@ -148,7 +148,7 @@ namespace SnakeServer
                     s.Challenged = 0;
                     break;
                 case 3:
-                    if (o == null || o.Challenged != s.Acc.No || o.Space != null || s.Space != null)
+                    if (o == null || o.Challenged != s.Acc.No || InFight(o) || InFight(s))
                     {
                         Msg(s, 5, "The challenge is no longer open");
                         return;
@@ -170,7 +170,7 @@ namespace SnakeServer
         void InviteTeam(Session s, byte mode, byte level, byte type, int playerId)
         {
             var o = _online.Values.FirstOrDefault(x => x.PlayerId == playerId);
-            if (o == null || o == s || o.Space != null)
+            if (o == null || o == s || InFight(o))
             {
                 Msg(s, 5, "The player is not available");
                 return;
@@ -188,7 +188,7 @@ namespace SnakeServer
         {
             var inv = s.Invite;
             s.Invite = null;
-            if (inv == null || !Holds(inv.From) || inv.From.Space != null)
+            if (inv == null || !Holds(inv.From) || InFight(inv.From))
             {
                 Msg(s, 5, "The team is gone");
                 return;
