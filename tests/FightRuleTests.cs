@@ -181,9 +181,13 @@ public class FightRuleTests
             Assert.True(InFight());
             var snake = Snake(Player.Mine);
             int start = snake._snakeNodes.Count;
-            Player.Mine.setDefinedProperty("bodyNum", 14u);
-            Player.Mine.set_bodyNum(8u);
-            Assert.True(Game.Until(() => snake._snakeNodes.Count > start));
+            // A food eaten meanwhile sets the server's bodyNum back before the snake grows, so set it until it shows.
+            Assert.True(Game.Until(() =>
+            {
+                Player.Mine.setDefinedProperty("bodyNum", 14u);
+                Player.Mine.set_bodyNum(8u);
+                return snake._snakeNodes.Count > start;
+            }));
             int grown = snake._snakeNodes.Count;
             snake.ProcessChangLength(-3);
             Assert.Equal(grown - 3, snake._snakeNodes.Count);
