@@ -160,7 +160,11 @@ public class SnakeController : MonoBehaviour
     {
         if (_txtName != null)
             _txtName.Dispose();
-        Player.renderObj = null;
+        if (_tweener != null)
+            _tweener.Kill(false);
+        // A snake made again for the same player is linked before this old one is gone.
+        if (ReferenceEquals(Player.renderObj, this))
+            Player.renderObj = null;
     }
         
     #region 图形界面

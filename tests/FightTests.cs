@@ -46,6 +46,9 @@ public class FightTests
         {
             g.Do("click btnEndLess");
             Assert.True(InFight());
+            var first = Snake(Player.Mine);
+            Player.Mine.cellCall("ReqPositions", Player.Mine.id); // the snake made again while the first stands
+            Assert.True(Game.Until(() => first == null && Player.Mine.renderObj != null));
             var s = g.Screen;
             Assert.Contains("length_txt \"15\"", s);
             Assert.True(Game.Until(() => g.Printed("music: bgm"), 3));
