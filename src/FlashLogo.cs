@@ -162,6 +162,12 @@ public class FlashLogo : MonoBehaviour
         Cache.Instance.KBEClient.login(accountName, password, isWechat ? "wechat" : "needcheck");
         while (Cache.Instance.KBEClient != null && Cache.Instance.KBEClient.NetState != NetState.Login)
         {
+            if (Cache.Instance.KBEClient.NetState == NetState.ConnectFailed || Cache.Instance.KBEClient.NetState == NetState.LoginFailed)
+            {
+                //登录失败则提示，确定后重新登录
+                Cache.Instance.KBEClient.NetState = NetState.None;
+                Dialog.ShowOk(I18NResource.GetText("Login failed, please try again"), () => Cache.Instance.KBEClient.login(accountName, password, isWechat ? "wechat" : "needcheck"));
+            }
             yield return 1;
         }
         #endregion
@@ -280,6 +286,12 @@ public class FlashLogo : MonoBehaviour
                     Cache.Instance.KBEClient.NetState = NetState.None;
                     clicked = false;
                     #endregion
+                }
+                else if (Cache.Instance.KBEClient.NetState == NetState.ConnectFailed)
+                {
+                    //连接失败则提示，确定后重新创建账户
+                    Cache.Instance.KBEClient.NetState = NetState.None;
+                    Dialog.ShowOk(I18NResource.GetText("Login failed, please try again"), () => Cache.Instance.KBEClient.createAccount(accountName, passWord, "needcheck"));
                 }
                 else
                 {

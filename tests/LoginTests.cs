@@ -1,14 +1,14 @@
 // Issue 7: starting, logging in, and the main screen.
+extern alias server;
 using System.IO;
 using System.Linq;
 using FairyGUI;
 using UnityEngine;
+using server::SnakeServer;
 using Xunit;
 
 public class LoginTests
 {
-    static NetState Net { get { return Cache.Instance.KBEClient == null ? NetState.None : Cache.Instance.KBEClient.NetState; } }
-
     static bool Said(Game game, string line)
     {
         lock (game.Server.Lines) return game.Server.Lines.Contains(line);
@@ -87,21 +87,30 @@ public class LoginTests
                 Assert.Equal(2, game.Server.Lines.Count(l => l == "req " + PlayerPrefs.GetString("account") + " login needcheck"));
             PlayerPrefs.SetString("password", "wrong");
             Game.Start(Engine.DataPath, game.Server.Port);
-            Assert.True(Game.Until(() => Net == NetState.LoginFailed));
-            Game.Until(() => false, 0.5f);
+            var failed = "\"" + I18NResource.GetText("Login failed, please try again") + "\"";
+            Assert.True(Game.Until(() => game.Screen.Contains(failed)));
             Assert.Null(MainUIController.Instance);
+            game.Do("click window_key_1/button_confirm");
+            Assert.True(Game.Until(() => game.Screen.Contains(failed)));
+            lock (game.Server.Lines)
+                Assert.Equal(4, game.Server.Lines.Count(l => l == "req " + PlayerPrefs.GetString("account") + " login needcheck"));
         }
     }
 
     [Fact]
-    public void NoServerLeavesConnectFailed()
+    public void NoServerShowsLoginFailedAndOkTriesAgain()
     {
-        using (var game = new Game(login: false))
+        ServerOptions options = null;
+        using (var game = new Game(o => options = o, login: false))
         {
             game.Server.Stop();
             Game.Start(Engine.DataPath, game.Server.Port);
-            Assert.True(Game.Until(() => Net == NetState.ConnectFailed));
+            Assert.True(Game.Until(() => game.Screen.Contains("\"" + I18NResource.GetText("Login failed, please try again") + "\"")));
             Assert.Null(MainUIController.Instance);
+            options.Port = game.Server.Port;
+            game.Server.Start();
+            game.Do("click window_key_1/button_confirm");
+            Assert.True(Game.Until(() => MainUIController.Instance != null));
         }
     }
 
