@@ -104,6 +104,8 @@ public class SoundManager
             else
             {
                 AudioSource audioS = _loopSource.GetComponent<AudioSource>();
+                // A stop's fade still running would silence and clear this clip.
+                audioS.DOKill();
                 Play(clip, loop, volume, audioS);
             }
         }
@@ -144,8 +146,8 @@ public class SoundManager
         if (_loopSource)
         {
             AudioSource audioS = _loopSource.GetComponent<AudioSource>();
-            // Fades to volume 0 over 0.2 s and then clears the clip. The volume stays 0 until Play
-            // sets it again.
+            // Fades to volume 0 over 0.2 s and then clears the clip, unless new music starts first.
+            // The volume stays 0 until Play sets it again.
             audioS.DOFade(0, 0.2f).OnComplete(() => { audioS.clip = null; });
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for DOTween's shortcut extensions: Transform.DOMove, Transform.DORotate and AudioSource.DOFade.
+// Stand-in for DOTween's shortcut extensions: Transform.DOMove, Transform.DORotate, AudioSource.DOFade and DOKill.
 using UnityEngine;
 
 namespace DG.Tweening
@@ -27,6 +27,12 @@ namespace DG.Tweening
         {
             float start = 0;
             return TweenRunner.Add(new Tweener(target, duration, () => start = target.volume, t => target.volume = start + (endValue - start) * t));
+        }
+
+        // Stops the tweens on the target, without their OnComplete.
+        public static void DOKill(this Component target)
+        {
+            TweenRunner.Kill(target);
         }
     }
 }

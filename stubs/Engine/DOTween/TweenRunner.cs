@@ -28,6 +28,15 @@ namespace DG.Tweening
             return tween;
         }
 
+        internal static void Kill(Object target)
+        {
+            foreach (var tween in _tweens)
+            {
+                if (ReferenceEquals(tween._target, target))
+                    tween.Kill();
+            }
+        }
+
         private void Update()
         {
             foreach (var tween in _tweens.ToArray())

@@ -25,7 +25,7 @@ namespace DG.Tweening
 
     public class Tweener : Tween
     {
-        private readonly UnityEngine.Object _target;
+        internal readonly UnityEngine.Object _target;
         private readonly bool _hasTarget;
         private readonly float _duration;
         private readonly Action _startup;
