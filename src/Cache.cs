@@ -77,9 +77,9 @@ public class Cache
                 }
             }
         }
-        // During a fight the queue is kept and the flag cleared, so a later call resumes.
+        // During a fight the queue is kept, and the flag stays while a bubble is still up, so a
+        // later call resumes.
         if (Player.Mine.IsFighting) {
-            _isShowBubble = false;
             return;
         }
         if (_bubbleList.Count == 0)

@@ -446,10 +446,10 @@ public class FriendUIController : MonoBehaviour
                   Dialog.ShowFlash(I18NResource.GetText("Please Input the Right No."), 2f);
                   return;
               }
-              Dialog.ShowFlash(I18NResource.GetText("The request has been sent."), 2f);
               //防止添加自己
               if (targetID != Player.Mine.No)
               {
+                  Dialog.ShowFlash(I18NResource.GetText("The request has been sent."), 2f);
                   Player.Mine.baseCall("reqFriendAdd", targetID);
               }
 

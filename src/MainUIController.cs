@@ -147,7 +147,7 @@ public class MainUIController : MonoBehaviour
         });
         settingUI.GetChild("btnClose").onClick.Add(() =>
         {
-            name = settingUI.GetChild("button_input").asCom.GetChild("title").text;
+            var name = settingUI.GetChild("button_input").asCom.GetChild("title").text;
             if (name != Player.Mine.Name && string.IsNullOrEmpty(name))
             {
                 Dialog.ShowOk("昵称不能为空");
@@ -460,7 +460,7 @@ public class MainUIController : MonoBehaviour
             //判断积分是否满足最低场
             if (Player.Mine.Coins < Cache.Instance.PlayerInfo.Bronze)
             {
-                fightMode = FightMode.None;
+                FightMode = FightMode.None;
                 Dialog.ShowOk("参赛费用不足");
                 return;
             }
