@@ -34,13 +34,15 @@ public class MyLoader : GLoader
         using (UnityWebRequest request = UnityWebRequest.GetTexture(url))
         {
             yield return request.Send();
-            // On any error the coroutine stops and no success callback fires.
+            // On any error the loader is told of the failure and the coroutine stops.
             if (request.isError)
             {
+                onExternalLoadFailed();
                 yield break;
             }
             if (!string.IsNullOrEmpty(request.error))
             {
+                onExternalLoadFailed();
                 yield break;
             }
             Texture2D texture = (request.downloadHandler as DownloadHandlerTexture).texture;

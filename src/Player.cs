@@ -112,6 +112,9 @@ public class Player : KBEngine.Entity
     public override void onLeaveWorld()
     {
         base.onLeaveWorld();
+        // A player leaving mid-fight leaves the ranks; at fight end all stay for the final ranks.
+        if (Player.Mine.IsFighting)
+            RemovePlayer(this);
         KBEngine.Event.fireOut(Event_LeaveWorld, this);
     }
     public void EventLeaveWorld(Player source)

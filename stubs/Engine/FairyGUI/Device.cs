@@ -214,6 +214,8 @@ namespace FairyGUI
                     sb.Append(" (").Append(item.name).Append(')');
                 else if (obj is GLoader l && l.texture != null)
                     sb.Append(" (").Append(l.texture.nativeTexture.width).Append('x').Append(l.texture.nativeTexture.height).Append(')');
+                else if (obj is GLoader f && f.loadFailed)
+                    sb.Append(" (failed)");
             }
             if (obj is GProgressBar bar)
                 sb.Append(" value=").Append(bar.value.ToString(CultureInfo.InvariantCulture)).Append('/').Append(bar.max.ToString(CultureInfo.InvariantCulture));

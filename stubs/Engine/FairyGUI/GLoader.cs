@@ -1,4 +1,4 @@
-// Stand-in for FairyGUI's GLoader and NTexture: shows a package item for `ui://` URLs, else loads through LoadExternal.
+// Stand-in for FairyGUI's GLoader and NTexture: shows a package item for `ui://` URLs, else loads through LoadExternal, marking a failed load.
 using UnityEngine;
 
 namespace FairyGUI
@@ -30,6 +30,7 @@ namespace FairyGUI
                 _icon = value;
                 contentItem = null;
                 _texture = null;
+                loadFailed = false;
                 if (string.IsNullOrEmpty(value))
                     return;
                 if (value.StartsWith("ui://"))
@@ -38,6 +39,9 @@ namespace FairyGUI
                     LoadExternal();
             }
         }
+
+        // Set when the external load failed; the error sign a loader shows then.
+        internal bool loadFailed;
 
         // The external texture shown; null while none has loaded.
         public NTexture texture
@@ -62,6 +66,11 @@ namespace FairyGUI
         protected void onExternalLoadSuccess(NTexture texture)
         {
             _texture = texture;
+        }
+
+        protected void onExternalLoadFailed()
+        {
+            loadFailed = true;
         }
     }
 }
