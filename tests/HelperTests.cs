@@ -202,12 +202,11 @@ public class HelperTests
                 loader.url = url;
                 loaders.Add(loader);
             }
-            Assert.True(Game.Until(() => loaders[0].texture != null, 5));
-            Engine.RunFor(0.5f);
+            Assert.True(Game.Until(() => loaders.TrueForAll(l => l.texture != null || Device.Show().Contains(l.url + " (failed)")), 5));
             var screen = Device.Show();
             Assert.Contains("icon0 url=" + urls[0] + " (64x32)", screen);
-            Assert.Contains("icon1 url=" + urls[1] + "\n", screen);
-            Assert.Contains("icon2 url=" + urls[2] + "\n", screen);
+            Assert.Contains("icon1 url=" + urls[1] + " (failed)", screen);
+            Assert.Contains("icon2 url=" + urls[2] + " (failed)", screen);
         }
         finally
         {
