@@ -285,8 +285,7 @@ public class GameUIController : MonoBehaviour
 		{
 			Player p = Player.Players[i];
 			GComponent com = list.AddItemFromPool().asCom;
-			int j = i + 1;
-			ShowRankItem(com, p, j, pMvp);
+			ShowRankItem(com, p, i + 1, pMvp);
 		}
 
 		rankWindow.GetChild("ReturnBtn").onClick.Add(() => { ClearAndBackHome(rankWindow); });
@@ -344,8 +343,7 @@ public class GameUIController : MonoBehaviour
 
 	private void ShowEndLessFightOver()
 	{
-		int rank = 0;
-		rank = Player.Players.IndexOf(Player.Mine) + 1;
+		int rank = Player.Players.IndexOf(Player.Mine) + 1;
 		GComponent overWindow = UIPackage.CreateObject(Const.MainPackageName, "GameOverPanel").asCom;
 		Tools.SetComponentFullScreen(overWindow);
 		overWindow.GetChild("length_txt").text = _length.ToString();

@@ -487,7 +487,7 @@ public class Player : KBEngine.Entity
         }
         else
         {
-            var _team = teamParent.displayObject.gameObject.GetComponent<TeamUIController>() as TeamUIController;
+            var _team = teamParent.displayObject.gameObject.GetComponent<TeamUIController>();
             _team.OnTeamMemberChange(teamInfos);
         }
     }
@@ -603,10 +603,7 @@ public class Player : KBEngine.Entity
             case StateChangeType.ScaleChange:
                 if (IsDead) return;
                 if (renderObj != null)
-                {
-                    SnakeController _sv = renderObj as SnakeController;
-                    _sv.ScaleChanged();
-                }
+                    (renderObj as SnakeController).ScaleChanged();
                 break;
             default:
                 break;

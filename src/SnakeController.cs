@@ -113,14 +113,12 @@ public class SnakeController : MonoBehaviour
                 {
                     _paths.Insert(index + i, pos);
                 }
-                var prefab = UnityEngine.Object.Instantiate<GameObject>(UnityEngine.Resources.Load<GameObject>("Prefab/snakes/body" + Player.SubIndex)) as GameObject;
+                var prefab = UnityEngine.Object.Instantiate<GameObject>(UnityEngine.Resources.Load<GameObject>("Prefab/snakes/body" + Player.SubIndex));
                 Transform node = prefab.GetComponent<Transform>();
                 node.position = pos;
                 node.name = newIndex.ToString();
-                string tag = Const.SnakeBodyTag;
-                int layer = LayerMask.NameToLayer(Const.SnakeBodyTag);
-                prefab.tag = tag;
-                prefab.layer = layer;
+                prefab.tag = Const.SnakeBodyTag;
+                prefab.layer = LayerMask.NameToLayer(Const.SnakeBodyTag);
                 var render = prefab.GetComponent<SpriteRenderer>();
                 int order = _renders[_renders.Count - 1].sortingOrder;                
                 render.sortingOrder = order;
@@ -221,7 +219,7 @@ public class SnakeController : MonoBehaviour
             Transform trans = null;
             if (i == 0)
             {
-                prefab = UnityEngine.Object.Instantiate<GameObject>(UnityEngine.Resources.Load<GameObject>("Prefab/snakes/head" + Player.SubIndex)) as GameObject;                
+                prefab = UnityEngine.Object.Instantiate<GameObject>(UnityEngine.Resources.Load<GameObject>("Prefab/snakes/head" + Player.SubIndex));                
                 var render = prefab.transform.Find("body").GetComponent<SpriteRenderer>();
                 _renders.Add(render);
                 _normalEye = prefab.transform.Find("eye1").gameObject;
@@ -239,14 +237,14 @@ public class SnakeController : MonoBehaviour
             }
             else if (i == bodyLength - 1)
             {
-                prefab = UnityEngine.Object.Instantiate<GameObject>(UnityEngine.Resources.Load<GameObject>("Prefab/snakes/tail" + Player.SubIndex)) as GameObject;                
+                prefab = UnityEngine.Object.Instantiate<GameObject>(UnityEngine.Resources.Load<GameObject>("Prefab/snakes/tail" + Player.SubIndex));                
                 var render = prefab.GetComponent<SpriteRenderer>();
                 _renders.Add(render);                
                 render.sortingOrder = -i;                
             }
             else
             {
-                prefab = UnityEngine.Object.Instantiate<GameObject>(UnityEngine.Resources.Load<GameObject>("Prefab/snakes/body" + Player.SubIndex)) as GameObject;
+                prefab = UnityEngine.Object.Instantiate<GameObject>(UnityEngine.Resources.Load<GameObject>("Prefab/snakes/body" + Player.SubIndex));
                 var render = prefab.GetComponent<SpriteRenderer>();
                 _renders.Add(render);                
                 render.sortingOrder = -i;
@@ -316,7 +314,7 @@ public class SnakeController : MonoBehaviour
             && Time.realtimeSinceStartup > _timeIntevalForAiAngle)
         {
             _timeIntevalForAiAngle = Time.realtimeSinceStartup + 0.2f;
-            var array = Physics2D.OverlapCircleAll(Head.position, _circleCollider.radius * Head.localScale.x * 10, (int)Const.SnakeLayer, float.MinValue, float.MaxValue);
+            var array = Physics2D.OverlapCircleAll(Head.position, _circleCollider.radius * Head.localScale.x * 10, Const.SnakeLayer, float.MinValue, float.MaxValue);
             if (array != null && array.Length > 0)
             {
                 for (int i = 0; i < array.Length; i++)

@@ -24,7 +24,6 @@ public static class Tools
     {
         if (Player.Mine != null && Player.Mine.renderObj != null)
         {
-            SnakeController snakeController = Player.Mine.renderObj as SnakeController;
             SnakeController.DestroySnakes();
         }
         FoodController.DestroyFoods();
