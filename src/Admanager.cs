@@ -17,7 +17,7 @@ public class Admanager : MonoBehaviour
 
     System.Action<bool> _viewOkCallBack;
 
-    string _takingDataID = "YOUR_TALKINGDATA_APP_ID";
+    string _talkingDataID = "YOUR_TALKINGDATA_APP_ID";
 
     string _channelID = string.Empty;
 
@@ -134,7 +134,7 @@ public class Admanager : MonoBehaviour
     /// </summary>
     public void StartSession()
     {
-        TalkingDataGA.OnStart(_takingDataID, _channelID);
+        TalkingDataGA.OnStart(_talkingDataID, _channelID);
     }
 
     public static void StopSession()
@@ -148,7 +148,7 @@ public class Admanager : MonoBehaviour
     }
 
     /// <summary>
-    /// 初始化TakingData统计账户，每个玩家一个单例
+    /// 初始化TalkingData统计账户，每个玩家一个单例
     /// </summary>
     public void SetAccount()
     {

@@ -148,12 +148,12 @@ public class FriendUIController : MonoBehaviour
     void TouchOnFriend(GComponent clickedItem, Friend friend)
     {
         GObject touchTarget = GRoot.inst.touchTarget;
-        bool b = false;
+        bool onFightButton = false;
         while (touchTarget.parent != null)
         {
             if (touchTarget.name == "button_fight")
             {
-                b = true;
+                onFightButton = true;
                 if (_isRemove)
                 {
                     #region 弹出确认框
@@ -185,7 +185,7 @@ public class FriendUIController : MonoBehaviour
                 break;
         }
         #region 聊天窗口
-        if (!b)
+        if (!onFightButton)
         {
             if (friend.HaveNewMsg)
                 clickedItem.GetChild("new").visible = false;
@@ -301,11 +301,11 @@ public class FriendUIController : MonoBehaviour
     /// 处理好友申请
     /// </summary>
     /// <param name="friend"></param>
-    /// <param name="v"></param>
-    public void ProcessFriendApply(Friend friend, bool v)
+    /// <param name="accept"></param>
+    public void ProcessFriendApply(Friend friend, bool accept)
     {
-        Player.Mine.baseCall("reqFriendAddRespond", friend.No, v ? 1 : 0);
-        if (v)
+        Player.Mine.baseCall("reqFriendAddRespond", friend.No, accept ? 1 : 0);
+        if (accept)
         {
             friend.IsInvite = false;
         }

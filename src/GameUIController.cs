@@ -10,7 +10,7 @@ public class GameUIController : MonoBehaviour
 	private float _nextProcessTime = -1;
 	//世界地图宽高
 	private float _worldMapWidth = 54.64f;
-	private float _wordMapHeight = 30.64f;
+	private float _worldMapHeight = 30.64f;
 	//小地图显示区域宽高
 	private float _miniMapWidth = 320;
 	private float _miniMapHeight = 128;
@@ -98,11 +98,11 @@ public class GameUIController : MonoBehaviour
 
 	public void ShowPostion(Vector2 position, GObject flag)
 	{
-		float j = position.x / _worldMapWidth + 0.5f;
-		float k = 0.5f - position.y / _wordMapHeight;
-		j = Mathf.Clamp01(j);
-		k = Mathf.Clamp01(k);
-		flag.xy = new Vector2(j * _miniMapWidth, k * _miniMapHeight);
+		float x = position.x / _worldMapWidth + 0.5f;
+		float y = 0.5f - position.y / _worldMapHeight;
+		x = Mathf.Clamp01(x);
+		y = Mathf.Clamp01(y);
+		flag.xy = new Vector2(x * _miniMapWidth, y * _miniMapHeight);
 	}
 
 

@@ -487,8 +487,8 @@ public class Player : KBEngine.Entity
         }
         else
         {
-            var _team = teamParent.displayObject.gameObject.GetComponent<TeamUIController>();
-            _team.OnTeamMemberChange(teamInfos);
+            var teamUI = teamParent.displayObject.gameObject.GetComponent<TeamUIController>();
+            teamUI.OnTeamMemberChange(teamInfos);
         }
     }
 
@@ -859,9 +859,9 @@ public class Player : KBEngine.Entity
             if (player != null)
             {
                 float posX = (Int16)entity["x"] / 1000f;
-                float posZ = (Int16)entity["y"] / 1000f;
+                float posY = (Int16)entity["y"] / 1000f;
                 int left = (byte)entity["z"];
-                player.HeadPaths.Add(new Vector3(posX, posZ, left));
+                player.HeadPaths.Add(new Vector3(posX, posY, left));
             }
         }
     }

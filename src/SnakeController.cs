@@ -97,14 +97,14 @@ public class SnakeController : MonoBehaviour
         _lengthChanged = true;
     }
 
-    internal void ProcessChangLength(int v)
+    internal void ProcessChangLength(int lengthChange)
     {
         _lengthChanged = false;
-        if (v > 0)
+        if (lengthChange > 0)
         {//增长
-            while (v > 0)
+            while (lengthChange > 0)
             {
-                v--;
+                lengthChange--;
                 //复制尾巴                
                 var pos = (Vector2)_snakeNodes[_snakeNodes.Count - 1].position;
                 int newIndex = _snakeNodes.Count;                
@@ -129,9 +129,9 @@ public class SnakeController : MonoBehaviour
                 _renders.Insert(newIndex - 1, render);
             }
         }
-        else if (v < 0)
+        else if (lengthChange < 0)
         {//缩减
-            for (; v < 0; v++)
+            for (; lengthChange < 0; lengthChange++)
             {
                 //最后一个节点改成尾巴节点
                 var lastBody = _snakeNodes[_snakeNodes.Count - 2];
@@ -314,16 +314,16 @@ public class SnakeController : MonoBehaviour
             && Time.realtimeSinceStartup > _timeIntevalForAiAngle)
         {
             _timeIntevalForAiAngle = Time.realtimeSinceStartup + 0.2f;
-            var array = Physics2D.OverlapCircleAll(Head.position, _circleCollider.radius * Head.localScale.x * 10, Const.SnakeLayer, float.MinValue, float.MaxValue);
-            if (array != null && array.Length > 0)
+            var colliders = Physics2D.OverlapCircleAll(Head.position, _circleCollider.radius * Head.localScale.x * 10, Const.SnakeLayer, float.MinValue, float.MaxValue);
+            if (colliders != null && colliders.Length > 0)
             {
-                for (int i = 0; i < array.Length; i++)
+                for (int i = 0; i < colliders.Length; i++)
                 {
-                    if (array[i].transform.parent.GetComponent<SnakeController>() != this)
+                    if (colliders[i].transform.parent.GetComponent<SnakeController>() != this)
                     {
-                        if (Player.TeamID != 0 && Player.TeamID == array[i].transform.parent.GetComponent<SnakeController>().Player.TeamID)
+                        if (Player.TeamID != 0 && Player.TeamID == colliders[i].transform.parent.GetComponent<SnakeController>().Player.TeamID)
                             continue; //同一队的蛇
-                        var dir = Head.position - array[i].transform.position;
+                        var dir = Head.position - colliders[i].transform.position;
                         var rad = Mathf.Atan2(dir.y, dir.x);
                         int r = (int)(rad * Mathf.Rad2Deg);
                         if (r < 0)
