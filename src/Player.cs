@@ -500,7 +500,7 @@ public class Player : KBEngine.Entity
             Flag &= ~(1UL << (flagPosition - 1));
 
         if (notifyServer)
-            baseCall("reqSetInfo", 1, flagPosition + "\n\n" + value);
+            baseCall("reqSetInfo", (int)SetInfoHead.Flag, flagPosition + "\n\n" + value);
     }
 
     /// <summary>
@@ -925,7 +925,7 @@ public class Player : KBEngine.Entity
     }
     public int LeftTime()
     {
-        return _leftTime - (int)((System.DateTime.Now.Ticks - _receiveTimes) / 10000000);
+        return _leftTime - (int)((System.DateTime.Now.Ticks - _receiveTimes) / TimeSpan.TicksPerSecond);
     }
 
     public Color Color { get {
